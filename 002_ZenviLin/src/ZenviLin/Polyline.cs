@@ -12,19 +12,19 @@ namespace ZenviLin
     {
         internal Polyline()
         {
-            Vertices = new List<Point>();
+            Vertices = new List<Autodesk.DesignScript.Geometry.Point>();
         }
-        internal Polyline(IEnumerable<Point> vertices)
+        internal Polyline(IEnumerable<Autodesk.DesignScript.Geometry.Point> vertices)
         {
             Vertices = vertices.ToList();
         }
         [NodeCategory("ZenviLin.Polyline")]
-        public List<Point> Vertices { get; }
+        public List<Autodesk.DesignScript.Geometry.Point> Vertices { get; }
 
         [NodeCategory("ZenviLin.Polyline")]
         public int Count => Vertices.Count;
 
-        private Point this[int index] => Vertices[index];
+        private Autodesk.DesignScript.Geometry.Point this[int index] => Vertices[index];
 
         [NodeCategory("ZenviLin")]
         public static Polyline ByPolyCurve(PolyCurve pc)
@@ -44,7 +44,7 @@ namespace ZenviLin
         }
 
         [NodeCategory("ZenviLin")]
-        public static Polyline ByPoints(List<Point> pts)
+        public static Polyline ByPoints(List<Autodesk.DesignScript.Geometry.Point> pts)
         {
             return new Polyline(pts);
         }
@@ -94,7 +94,7 @@ namespace ZenviLin
         }
 
         [NodeCategory("ZenviLin")]
-        public Point ClosestPoint(Point p)
+        public Autodesk.DesignScript.Geometry.Point ClosestPoint(Autodesk.DesignScript.Geometry.Point p)
         {
             // Builds a fresh PolyCurve on every call, which Reduce does once per candidate vertex
             // per pass.

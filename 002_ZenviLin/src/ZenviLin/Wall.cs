@@ -210,7 +210,7 @@ namespace ZenviLin
                 topParameter.Set(ElementId.InvalidElementId);
                 var unconnectedHeight = (newWall).get_Parameter(BuiltInParameter.WALL_USER_HEIGHT_PARAM);
 
-                BoundingBox height = BoundingBox.ByGeometry(profile);
+                Autodesk.DesignScript.Geometry.BoundingBox height = Autodesk.DesignScript.Geometry.BoundingBox.ByGeometry(profile);
                 double setVal = (height.MaxPoint.Z - height.MinPoint.Z);
                 unconnectedHeight.Set(setVal * ftFactor);
             }
