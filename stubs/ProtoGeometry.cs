@@ -234,12 +234,13 @@ namespace Autodesk.DesignScript.Geometry
             Origin = origin;
             Normal = normal.Normalized();
             XAxis = xAxis.Normalized();
+            YAxis = Normal.Cross(XAxis);
         }
 
         public Point Origin { get; }
         public Vector Normal { get; }
         public Vector XAxis { get; }
-        public Vector YAxis => Normal.Cross(XAxis);
+        public Vector YAxis { get; }
 
         public static Plane ByOriginNormalXAxis(Point origin, Vector normal, Vector xAxis) => new Plane(origin, normal, xAxis);
 

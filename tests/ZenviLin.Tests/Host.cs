@@ -32,5 +32,14 @@ namespace ZenviLin.Tests
         public static Point P(double x, double y, double z = 0) => Point.ByCoordinates(x, y, z);
 
         public static Line L(Point a, Point b) => Line.ByStartPointEndPoint(a, b);
+
+        public static void AssertAt(double x, double y, double z, Point p)
+        {
+            Assert.Equal(x, p.X, 6);
+            Assert.Equal(y, p.Y, 6);
+            Assert.Equal(z, p.Z, 6);
+        }
+
+        public static void AssertAt(double x, double y, double z, DB.XYZ p) => AssertAt(x, y, z, Point.ByCoordinates(p.X, p.Y, p.Z));
     }
 }
