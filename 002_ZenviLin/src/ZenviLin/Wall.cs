@@ -116,7 +116,7 @@ namespace ZenviLin
                     c.ToRevitType(true),
                     new ElementId(wallType.Id),
                     new ElementId(level.Id),
-                    height * ftFactor, 0, flip, false
+                    height / ftFactor, 0, flip, false
                     );
                 walls.Add(wall);
             }
