@@ -264,10 +264,8 @@ namespace ZenviLin
             {
                 var pName = parameterNames[i];
                 var val = values[i];
-                // This is the reflection extension, so each name must be a .NET property on the
-                // wrapper object, searched through its base types. Names are applied in order, so
-                // a repeated name ends with its last value.
-                element.SetPropertyValue(pName, val);
+                // Names are applied in order, so a repeated name ends with its last value.
+                element.SetParameterByName(pName, val);
             }
 
             return element;
