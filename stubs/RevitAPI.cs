@@ -163,12 +163,14 @@ namespace Autodesk.Revit.DB
         /// <summary>A loop stays contiguous: each curve starts where the one before it ends.</summary>
         public void Append(Curve curve)
         {
-            if (curves.Count > 0 && curves[curves.Count - 1].GetEndPoint(1).DistanceTo(curve.GetEndPoint(0)) > 1e-6)
+            if (curves.Count > 0 && !EndMeets(curve))
                 throw new ArgumentException("The curve does not start where the loop ends.");
             curves.Add(curve);
         }
 
-        public bool IsOpen() => curves.Count < 2 || curves[curves.Count - 1].GetEndPoint(1).DistanceTo(curves[0].GetEndPoint(0)) > 1e-6;
+        public bool IsOpen() => curves.Count < 2 || !EndMeets(curves[0]);
+
+        private bool EndMeets(Curve next) => curves[curves.Count - 1].GetEndPoint(1).DistanceTo(next.GetEndPoint(0)) <= 1e-6;
 
         public IEnumerator<Curve> GetEnumerator() => curves.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
