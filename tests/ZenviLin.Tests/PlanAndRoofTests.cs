@@ -51,13 +51,16 @@ namespace ZenviLin.Tests
         }
 
         [Fact]
-        public void AreaAndBoundaryLineGoOnThePlan()
+        public void AreaAndBoundaryLineGoOnThePlanAndARerunReplacesTheArea()
         {
             var plan = AreaPlanView.ByLevel(Level);
+            ElementBinder.CurrentNode = "area node";
 
+            var first = Area.ByAreaPlanAndPoint(plan, P(1, 1)).InternalElement;
             var area = Area.ByAreaPlanAndPoint(plan, P(3, 4)).InternalElement;
             var line = (DB.ModelCurve)AreaBoundaryLine.ByCurveAndView(L(P(0, 0), P(3, 0)), plan).InternalElement;
 
+            Assert.Null(host.Doc.GetElement(first.Id));
             Assert.Equal(host.Level.Id, area.LevelId);
             AssertAt(3 / 0.3048, 4 / 0.3048, 0, ((DB.LocationPoint)area.Location).Point);
             Assert.Same(Plan(plan).SketchPlane, line.SketchPlane);
@@ -129,6 +132,27 @@ namespace ZenviLin.Tests
             var roof = (DB.FootPrintRoof)Roof.FootPrintRoof.ByFootprint(PolyCurve.ByJoinedCurves(Square(4)), Level, RoofType).InternalElement;
 
             Assert.Equal((4, host.Level.Id), (roof.GetProfiles()[0].Size, roof.LevelId));
+        }
+
+        [Fact]
+        public void ARoofRerunReplacesTheRoofItMadeBefore()
+        {
+            var nodes = new Func<Revit.Elements.Element>[]
+            {
+                () => Roof.FootPrintRoof.ByFootprint(PolyCurve.ByJoinedCurves(Square(4)), Level, RoofType),
+                () => Roof.FootPrintRoof.ByEdgesAndSlopes(Square(4), new[] { 30.0, 30, 30, 30 }, Level, RoofType),
+                () => Roof.ExtrusionRoof.ByProfile(PolyCurve.ByPoints(new[] { P(0, 0, 3), P(2, 0, 4), P(4, 0, 3) }),
+                    Wrap<Revit.Elements.ReferencePlane>(new DB.ReferencePlane(host.Doc)), Level, RoofType, 0, 3),
+            };
+            foreach (var node in nodes)
+            {
+                ElementBinder.CurrentNode = "roof node " + Array.IndexOf(nodes, node);
+                var first = node().InternalElement;
+                var second = node().InternalElement;
+
+                Assert.Null(host.Doc.GetElement(first.Id));
+                Assert.Same(second, host.Doc.GetElement(second.Id));
+            }
         }
 
         [Theory]

@@ -136,8 +136,8 @@ namespace Roof
             }
             else
             {
-                // A new roof is created even when a traced one exists; the traced one is not
-                // deleted here.
+                // A new roof is created even when a traced one exists; the traced one is deleted
+                // when the new one is bound to the trace below.
                 Roof = (Autodesk.Revit.DB.ExtrusionRoof)doc.Create.NewExtrusionRoof(profile, refPlane, level, roofType, start, end);
             }
 
@@ -145,7 +145,7 @@ namespace Roof
 
             TransactionManager.Instance.TransactionTaskDone();
 
-            ElementBinder.SetElementForTrace(this.InternalElement);
+            ElementBinder.CleanupAndSetElementForTrace(doc, this.InternalElement);
         }
 
         #endregion

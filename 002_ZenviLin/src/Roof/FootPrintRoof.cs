@@ -134,7 +134,7 @@ namespace Roof
             else
             {
                 // Even when a traced roof exists, a new roof is created instead of editing the old
-                // one. The old one is not deleted here.
+                // one. The old one is deleted when the new one is bound to the trace below.
                 Roof = (Autodesk.Revit.DB.FootPrintRoof)doc.Create.NewFootPrintRoof(footprint, level, roofType, out m_curves);
             }
 
@@ -142,7 +142,7 @@ namespace Roof
 
             TransactionManager.Instance.TransactionTaskDone();
 
-            ElementBinder.SetElementForTrace(this.InternalElement);
+            ElementBinder.CleanupAndSetElementForTrace(doc, this.InternalElement);
         }
 
 
@@ -198,7 +198,7 @@ namespace Roof
 
             TransactionManager.Instance.TransactionTaskDone();
 
-            ElementBinder.SetElementForTrace(this.InternalElement);
+            ElementBinder.CleanupAndSetElementForTrace(doc, this.InternalElement);
         }
 
         #endregion

@@ -111,8 +111,8 @@ namespace ZenviLin
             }
             else
             {
-                // A new area is placed even when a traced one exists; the traced one is not
-                // removed here.
+                // A new area is placed even when a traced one exists; the traced one is deleted
+                // when the new one is bound to the trace below.
                 Area = doc.Create.NewArea(planView, new Autodesk.Revit.DB.UV(point.X, point.Y));
             }
 
@@ -120,7 +120,7 @@ namespace ZenviLin
 
             TransactionManager.Instance.TransactionTaskDone();
 
-            ElementBinder.SetElementForTrace(this.InternalElement);
+            ElementBinder.CleanupAndSetElementForTrace(doc, this.InternalElement);
         }
 
         #endregion
