@@ -31,7 +31,6 @@ namespace Autodesk.Revit.DB
     public enum BuiltInParameter { WALL_KEY_REF_PARAM, WALL_BASE_OFFSET, WALL_HEIGHT_TYPE, WALL_USER_HEIGHT_PARAM }
     public enum BuiltInCategory { OST_Views, OST_AreaSchemes }
     public enum ViewType { AreaPlan }
-    public enum ViewFamily { AreaPlan }
     public enum WorksetKind { UserWorkset, StandardWorkset }
     public enum UnitType { UT_Length }
     public enum WallKind { Basic, Curtain }

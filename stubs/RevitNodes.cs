@@ -128,13 +128,6 @@ namespace Revit.Elements
             InternalElementId = view.Id;
             InternalUniqueId = view.UniqueId;
         }
-
-        /// <summary>An area plan takes the document's first area scheme.</summary>
-        protected static DB.ViewPlan CreatePlanView(DB.Level level, DB.ViewFamily planType)
-        {
-            var scheme = new DB.FilteredElementCollector(level.Document).OfCategory(DB.BuiltInCategory.OST_AreaSchemes).First();
-            return DB.ViewPlan.CreateAreaPlan(level.Document, scheme.Id, level.Id);
-        }
     }
 
     public static class ElementWrapper

@@ -77,10 +77,10 @@ namespace ZenviLin
 				Autodesk.Revit.DB.ViewPlan viewPlan;
 				Autodesk.Revit.DB.ElementId areaSchemeId;
 
-				// If the scheme name is empty or not found, the plan is created through PlanView,
-				// which does not pick a scheme, instead of failing.
+				// If the scheme name is empty or not found, the plan is made under the document's
+				// first area scheme instead of failing.
 				if (areaSchemeName == "" ||  !GetAreaSchemeId(doc, areaSchemeName, out areaSchemeId))
-					viewPlan = PlanView.CreatePlanView(level, Autodesk.Revit.DB.ViewFamily.AreaPlan);
+					viewPlan = Autodesk.Revit.DB.ViewPlan.CreateAreaPlan(doc, new FilteredElementCollector(doc).OfCategory(Autodesk.Revit.DB.BuiltInCategory.OST_AreaSchemes).First().Id, level.Id);
 				else
 					viewPlan = Autodesk.Revit.DB.ViewPlan.CreateAreaPlan(doc, areaSchemeId, level.Id);
 				
