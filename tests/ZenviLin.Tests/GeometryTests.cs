@@ -45,6 +45,8 @@ namespace ZenviLin.Tests
             Assert.Equal(3, polyline.Count);
             Assert.Equal(2, polyline.ToPolyCurve().Curves().Length);
             AssertAt(5, 0, 0, polyline.ClosestPoint(P(5, 3)));
+            var closed = Polyline.ByPolyCurve(PolyCurve.ByPoints(new[] { P(0, 0), P(4, 0), P(4, 4) }, true)).ToPolyCurve();
+            Assert.Equal((3, true), (closed.Curves().Length, closed.IsClosed));
             Assert.Equal(2, Polyline.ByPoints(new List<Point> { P(0, 0), P(1, 1) }).Count);
         }
 

@@ -30,9 +30,9 @@ namespace ZenviLin
         public static Polyline ByPolyCurve(PolyCurve pc)
         {
             var curves = pc.Curves();
-            // Union drops duplicate points, so a closed curve whose end equals its first start
-            // loses that closing vertex; an empty curve list makes Last throw.
-            return new Polyline(curves.Select(c => c.StartPoint).Union(new[] { curves.Last().EndPoint }).ToList());
+            // Concat keeps every point, so a closed curve keeps its closing vertex; an empty curve
+            // list makes Last throw.
+            return new Polyline(curves.Select(c => c.StartPoint).Concat(new[] { curves.Last().EndPoint }).ToList());
         }
 
         [NodeCategory("ZenviLin")]
