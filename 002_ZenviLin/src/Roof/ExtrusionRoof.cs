@@ -127,12 +127,11 @@ namespace Roof
             {
                 try
                 {
-                    // Any failure is swallowed and leaves Roof null, so InternalSetElement below
-                    // throws on Roof.Id.
+                    // Any failure is passed on to the caller.
                     Roof = (Autodesk.Revit.DB.ExtrusionRoof)doc.Create.NewExtrusionRoof(profile, refPlane, level, roofType, start, end);
                 }
                 catch
-                { }
+                { throw; }
             }
             else
             {

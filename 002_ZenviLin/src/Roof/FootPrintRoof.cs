@@ -123,12 +123,12 @@ namespace Roof
             {
                 try
                 {
-                    // Only the first creation swallows a null argument, leaving Roof null, so
-                    // InternalSetElement below throws when it reads Roof.Id.
+                    // A null argument is passed on to the caller.
                     Roof = (Autodesk.Revit.DB.FootPrintRoof)doc.Create.NewFootPrintRoof(footprint, level, roofType, out m_curves);
                 }
                 catch (Autodesk.Revit.Exceptions.ArgumentNullException)
                 {
+                    throw;
                 }
             }
             else
@@ -162,7 +162,7 @@ namespace Roof
                     Roof = doc.Create.NewFootPrintRoof(footprint, level, roofType, out m_curves);
                 }
                 catch
-                { }
+                { throw; }
             }
             else
             {

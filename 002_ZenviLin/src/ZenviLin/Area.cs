@@ -102,12 +102,11 @@ namespace ZenviLin
                 try
                 {
                     // Only the X and Y of the point are used; Z is dropped, because placement
-                    // happens in the plan of the view. Failures are swallowed and leave Area null,
-                    // so InternalSetElement throws.
+                    // happens in the plan of the view. A failure is passed on to the caller.
                     Area = doc.Create.NewArea(planView, new Autodesk.Revit.DB.UV(point.X, point.Y));
                 }
                 catch
-                { }
+                { throw; }
             }
             else
             {
