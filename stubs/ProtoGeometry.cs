@@ -7,9 +7,12 @@ using System.Linq;
 
 namespace Autodesk.DesignScript.Geometry
 {
-    public abstract class Geometry
+    public abstract class Geometry : IDisposable
     {
         internal const double Tolerance = 1e-9;
+
+        /// <summary>Dynamo's geometry frees what its kernel holds; this stand-in holds only managed memory.</summary>
+        public void Dispose() { }
 
         internal abstract IEnumerable<Point> Vertices { get; }
 

@@ -97,8 +97,8 @@ namespace ZenviLin
         public Autodesk.DesignScript.Geometry.Point ClosestPoint(Autodesk.DesignScript.Geometry.Point p)
         {
             // Builds a fresh PolyCurve on every call, which Reduce does once per candidate vertex
-            // per pass.
-            var pc = ToPolyCurve();
+            // per pass, and disposes it on return.
+            using var pc = ToPolyCurve();
             return pc.ClosestPointTo(p);
         }
     }
