@@ -161,21 +161,28 @@ namespace Revit.GeometryConversion
     public static class UnitConverter
     {
         /// <summary>Dynamo's lengths are metres, Revit's internal lengths feet.</summary>
-        private const double FeetPerMetre = 1 / 0.3048;
+        internal const double FeetPerMetre = 1 / 0.3048;
 
+        /// <summary>The current document's Revit version, which says which units API the host has.</summary>
+        private static int HostVersion => int.Parse(RevitServices.Persistence.DocumentManager.Instance.CurrentDBDocument.Application.VersionNumber);
+
+        /// <summary>The units API before 2021, gone from hosts of 2022 on.</summary>
         public static double DynamoToHostFactor(DB.UnitType unitType) => unitType switch
         {
+            _ when HostVersion >= 2022 => throw new MissingMethodException("Revit " + HostVersion + " has no UnitType."),
             DB.UnitType.UT_Length => FeetPerMetre,
             _ => throw new ArgumentOutOfRangeException(nameof(unitType)),
         };
 
+        /// <summary>The units API from 2021 on.</summary>
         public static double DynamoToHostFactor(DB.ForgeTypeId specTypeId) =>
-            specTypeId.TypeId == DB.SpecTypeId.Length.TypeId ? FeetPerMetre : throw new ArgumentOutOfRangeException(nameof(specTypeId));
+            HostVersion < 2021 ? throw new MissingMethodException("Revit " + HostVersion + " has no ForgeTypeId.")
+            : specTypeId.TypeId == DB.SpecTypeId.Length.TypeId ? FeetPerMetre : throw new ArgumentOutOfRangeException(nameof(specTypeId));
     }
 
     public static class GeometryPrimitiveConverter
     {
-        private static double Factor(bool convertUnits) => convertUnits ? UnitConverter.DynamoToHostFactor(DB.SpecTypeId.Length) : 1;
+        private static double Factor(bool convertUnits) => convertUnits ? UnitConverter.FeetPerMetre : 1;
 
         public static DB.XYZ ToXyz(this Point pt, bool convertUnits = true)
         {
