@@ -13,7 +13,7 @@ namespace ZenviLin.Compatibility
             return UnitConverter.DynamoToHostFactor(UnitType.UT_Length);
         }
 
-        public static bool CheckIfUseForgeTypeId(Document doc)
+        public static bool CheckIfUseUnitType(Document doc)
         {
             // True only for host versions below 2021; a non-numeric version string makes ToInt16
             // throw.

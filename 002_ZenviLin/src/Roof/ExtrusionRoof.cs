@@ -109,11 +109,11 @@ namespace Roof
             // The start offset is converted from Dynamo units to Revit internal length. Which
             // converter is used depends on the document's unit API; for example, 3 m becomes about
             // 9.84 ft.
-            double start = R2020Compatibility.CheckIfUseForgeTypeId(doc0)
+            double start = R2020Compatibility.CheckIfUseUnitType(doc0)
                 ? R2020Compatibility.UnitConverterToHostFactorLength2020() * extrusionStart
                 : UnitConverter.DynamoToHostFactor(SpecTypeId.Length) * extrusionStart;
 
-            double end = R2020Compatibility.CheckIfUseForgeTypeId(doc0)
+            double end = R2020Compatibility.CheckIfUseUnitType(doc0)
                ? R2020Compatibility.UnitConverterToHostFactorLength2020() * extrusionEnd
                : UnitConverter.DynamoToHostFactor(SpecTypeId.Length) * extrusionEnd;
 

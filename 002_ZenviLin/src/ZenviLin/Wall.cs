@@ -95,7 +95,7 @@ namespace ZenviLin
             // The host factor converts Dynamo lengths to internal feet, so its inverse turns feet
             // into Dynamo units; e.g. a 0.8 ft width on the exterior face gives a 0.4 ft offset,
             // then scaled back to model units.
-            var ftFactor = ZenviLin.Compatibility.R2020Compatibility.CheckIfUseForgeTypeId(doc) ?
+            var ftFactor = ZenviLin.Compatibility.R2020Compatibility.CheckIfUseUnitType(doc) ?
                 1.0 / ZenviLin.Compatibility.R2020Compatibility.UnitConverterToHostFactorLength2020() :
                 1.0 / UnitConverterToHostFactorLength2022();
 
@@ -181,7 +181,7 @@ namespace ZenviLin
             )
         {
             var doc = DocumentManager.Instance.CurrentDBDocument;
-            var ftFactor = ZenviLin.Compatibility.R2020Compatibility.CheckIfUseForgeTypeId(doc) ?
+            var ftFactor = ZenviLin.Compatibility.R2020Compatibility.CheckIfUseUnitType(doc) ?
                 ZenviLin.Compatibility.R2020Compatibility.UnitConverterToHostFactorLength2020() :
                 UnitConverter.DynamoToHostFactor(SpecTypeId.Length);
 
