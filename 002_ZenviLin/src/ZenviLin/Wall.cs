@@ -24,18 +24,18 @@ namespace ZenviLin
             var doc = DocumentManager.Instance.CurrentDBDocument;
             TransactionManager.Instance.EnsureInTransaction(doc);
 
-            var axTWall = wall.InternalElement as Autodesk.Revit.DB.Wall;
+            var revitWall = wall.InternalElement as Autodesk.Revit.DB.Wall;
 
             if (allow)
             {
                 // Indices 0 and 1 are the wall's start and end, so both ends change together.
-                WallUtils.AllowWallJoinAtEnd(axTWall, 0);
-                WallUtils.AllowWallJoinAtEnd(axTWall, 1);
+                WallUtils.AllowWallJoinAtEnd(revitWall, 0);
+                WallUtils.AllowWallJoinAtEnd(revitWall, 1);
             }
             else
             {
-                WallUtils.DisallowWallJoinAtEnd(axTWall, 0);
-                WallUtils.DisallowWallJoinAtEnd(axTWall, 1);
+                WallUtils.DisallowWallJoinAtEnd(revitWall, 0);
+                WallUtils.DisallowWallJoinAtEnd(revitWall, 1);
             }
 
             TransactionManager.Instance.TransactionTaskDone();
@@ -53,9 +53,9 @@ namespace ZenviLin
             Revit.Elements.Level level, Revit.Elements.WallType wallType,
             string locationLine, bool flip = true)
         {
-            var axWallType = wallType.InternalElement as Autodesk.Revit.DB.WallType;
+            var revitWallType = wallType.InternalElement as Autodesk.Revit.DB.WallType;
 
-            var width = axWallType.Width;
+            var width = revitWallType.Width;
 
             double locator = 0.0;
             int wallFunction = 0;
@@ -137,8 +137,7 @@ namespace ZenviLin
                 TransactionManager.Instance.TransactionTaskDone();
             }
 
-            var revitWalls = walls.Select(iw => ElementWrapper.ToDSType(iw, false) as Revit.Elements.Wall).ToArray();
-            return revitWalls;
+            return walls.Select(iw => ElementWrapper.ToDSType(iw, false) as Revit.Elements.Wall).ToArray();
         }
 
         public static Revit.Elements.FamilyInstance InsertDoorOrWindow(
@@ -156,7 +155,7 @@ namespace ZenviLin
             // Passing the wall as host cuts the opening; the point is converted to internal units.
             var revitFamInst = doc.Create.NewFamilyInstance(
                 placementPoint.ToXyz(true),
-                familyType.InternalElement as Autodesk.Revit.DB.FamilySymbol,
+                fs,
                 wall.InternalElement,
                 level.InternalElement as Autodesk.Revit.DB.Level,
                 StructuralType.NonStructural
@@ -181,14 +180,13 @@ namespace ZenviLin
             )
         {
             var doc = DocumentManager.Instance.CurrentDBDocument;
-            var ftFactor = ZenviLin.Compatibility.R2020Compatibility.CheckIfUseUnitType(doc) ?
+            var hostFactor = ZenviLin.Compatibility.R2020Compatibility.CheckIfUseUnitType(doc) ?
                 ZenviLin.Compatibility.R2020Compatibility.UnitConverterToHostFactorLength2020() :
                 UnitConverter.DynamoToHostFactor(SpecTypeId.Length);
 
-            var revitDoc = DocumentManager.Instance.CurrentDBDocument;
-            TransactionManager.Instance.EnsureInTransaction(revitDoc);
+            TransactionManager.Instance.EnsureInTransaction(doc);
             var newWall = Autodesk.Revit.DB.Wall.Create(
-                revitDoc,
+                doc,
                 ConvertExtensions.ToCurveList(profile),
                 new ElementId(wallType.Id),
                 new ElementId(level.Id),
@@ -196,9 +194,9 @@ namespace ZenviLin
                 );
 
             // The base offset is entered in Dynamo units and multiplied by the host factor.
-            var baseParameter = (newWall).get_Parameter(BuiltInParameter.WALL_BASE_OFFSET);
-            baseParameter.Set(baseOffset * ftFactor);
-            var topParameter = (newWall).get_Parameter(BuiltInParameter.WALL_HEIGHT_TYPE);
+            var baseParameter = newWall.get_Parameter(BuiltInParameter.WALL_BASE_OFFSET);
+            baseParameter.Set(baseOffset * hostFactor);
+            var topParameter = newWall.get_Parameter(BuiltInParameter.WALL_HEIGHT_TYPE);
 
             Revit.Elements.Wall dsWall;
 
@@ -208,11 +206,11 @@ namespace ZenviLin
             {
                 //Unattached
                 topParameter.Set(ElementId.InvalidElementId);
-                var unconnectedHeight = (newWall).get_Parameter(BuiltInParameter.WALL_USER_HEIGHT_PARAM);
+                var unconnectedHeight = newWall.get_Parameter(BuiltInParameter.WALL_USER_HEIGHT_PARAM);
 
-                Autodesk.DesignScript.Geometry.BoundingBox height = Autodesk.DesignScript.Geometry.BoundingBox.ByGeometry(profile);
-                double setVal = (height.MaxPoint.Z - height.MinPoint.Z);
-                unconnectedHeight.Set(setVal * ftFactor);
+                Autodesk.DesignScript.Geometry.BoundingBox profileBox = Autodesk.DesignScript.Geometry.BoundingBox.ByGeometry(profile);
+                double profileHeight = profileBox.MaxPoint.Z - profileBox.MinPoint.Z;
+                unconnectedHeight.Set(profileHeight * hostFactor);
             }
 
             TransactionManager.Instance.TransactionTaskDone();
@@ -221,7 +219,7 @@ namespace ZenviLin
             TransactionManager.Instance.ForceCloseTransaction();
             dsWall = ElementWrapper.ToDSType(newWall, false) as Revit.Elements.Wall;
 
-            TransactionManager.Instance.EnsureInTransaction(revitDoc);
+            TransactionManager.Instance.EnsureInTransaction(doc);
             try
             {
                 var normal = newWall.Orientation;
@@ -244,17 +242,17 @@ namespace ZenviLin
         /// </summary>
         private static XYZ CurveListNormal(Autodesk.DesignScript.Geometry.Curve[] profile)
         {
-            XYZ summXYZ = XYZ.Zero;
+            XYZ normalSum = XYZ.Zero;
             for (int i = 0; i < profile.Length; i++)
             {
                 var curve = profile[i];
                 var nextCrv = profile[(i + 1) % profile.Length];
-                var cullVec = CurveDirection(curve);
+                var curveVec = CurveDirection(curve);
                 var nextCrvVec = CurveDirection(nextCrv);
                 // Parallel neighbours give a zero cross product, which cannot be normalized.
-                summXYZ +=cullVec.CrossProduct(nextCrvVec).Normalize();
+                normalSum +=curveVec.CrossProduct(nextCrvVec).Normalize();
             }
-            return summXYZ.Normalize();
+            return normalSum.Normalize();
         }
 
         private static XYZ CurveDirection(Autodesk.DesignScript.Geometry.Curve c)
