@@ -71,10 +71,10 @@ namespace Roof
         /// <summary>
         /// Revit.Roof constructor from existing element
         /// </summary>
-        /// <param name="Roof">The existing element</param>
-        internal ExtrusionRoof(Autodesk.Revit.DB.ExtrusionRoof Roof)
+        /// <param name="roof">The existing element</param>
+        internal ExtrusionRoof(Autodesk.Revit.DB.ExtrusionRoof roof)
         {
-            SafeInit(() => InitElement(Roof));
+            SafeInit(() => InitElement(roof));
         }
         #endregion
 
@@ -104,31 +104,29 @@ namespace Roof
 
         private void Init(Autodesk.Revit.DB.CurveArray profile, Autodesk.Revit.DB.ReferencePlane refPlane, Autodesk.Revit.DB.Level level, Autodesk.Revit.DB.RoofType roofType, double extrusionStart, double extrusionEnd)
         {
-            var doc0 = DocumentManager.Instance.CurrentDBDocument;
+            var doc = DocumentManager.Instance.CurrentDBDocument;
 
             // The start offset is converted from Dynamo units to Revit internal length. Which
             // converter is used depends on the document's unit API; for example, 3 m becomes about
             // 9.84 ft.
-            double start = R2020Compatibility.CheckIfUseUnitType(doc0)
+            double start = R2020Compatibility.CheckIfUseUnitType(doc)
                 ? R2020Compatibility.UnitConverterToHostFactorLength2020() * extrusionStart
                 : UnitConverter.DynamoToHostFactor(SpecTypeId.Length) * extrusionStart;
 
-            double end = R2020Compatibility.CheckIfUseUnitType(doc0)
+            double end = R2020Compatibility.CheckIfUseUnitType(doc)
                ? R2020Compatibility.UnitConverterToHostFactorLength2020() * extrusionEnd
                : UnitConverter.DynamoToHostFactor(SpecTypeId.Length) * extrusionEnd;
 
-            // This reads the same current document as doc0.
-            var doc = DocumentManager.Instance.CurrentDBDocument;
             TransactionManager.Instance.EnsureInTransaction(doc);
 
-            var Roof = ElementBinder.GetElementFromTrace<Autodesk.Revit.DB.ExtrusionRoof>(doc);
+            var roof = ElementBinder.GetElementFromTrace<Autodesk.Revit.DB.ExtrusionRoof>(doc);
 
-            if (Roof == null)
+            if (roof == null)
             {
                 try
                 {
                     // Any failure is passed on to the caller.
-                    Roof = (Autodesk.Revit.DB.ExtrusionRoof)doc.Create.NewExtrusionRoof(profile, refPlane, level, roofType, start, end);
+                    roof = doc.Create.NewExtrusionRoof(profile, refPlane, level, roofType, start, end);
                 }
                 catch
                 { throw; }
@@ -137,10 +135,10 @@ namespace Roof
             {
                 // A new roof is created even when a traced one exists; the traced one is deleted
                 // when the new one is bound to the trace below.
-                Roof = (Autodesk.Revit.DB.ExtrusionRoof)doc.Create.NewExtrusionRoof(profile, refPlane, level, roofType, start, end);
+                roof = doc.Create.NewExtrusionRoof(profile, refPlane, level, roofType, start, end);
             }
 
-            InternalSetElement(Roof);
+            InternalSetElement(roof);
 
             TransactionManager.Instance.TransactionTaskDone();
 

@@ -69,10 +69,10 @@ namespace Roof
         /// <summary>
         /// Revit.Roof constructor from existing element
         /// </summary>
-        /// <param name="Roof">The existing element</param>
-        internal FootPrintRoof(Autodesk.Revit.DB.FootPrintRoof Roof)
+        /// <param name="roof">The existing element</param>
+        internal FootPrintRoof(Autodesk.Revit.DB.FootPrintRoof roof)
         {
-            SafeInit(() => InitElement(Roof));
+            SafeInit(() => InitElement(roof));
         }
         #endregion
 
@@ -115,16 +115,16 @@ namespace Roof
             TransactionManager.Instance.EnsureInTransaction(doc);
 
             // Takes the roof bound to this node's trace by a previous run, if there is one.
-            var Roof = ElementBinder.GetElementFromTrace<Autodesk.Revit.DB.FootPrintRoof>(doc);
+            var roof = ElementBinder.GetElementFromTrace<Autodesk.Revit.DB.FootPrintRoof>(doc);
 
-            Autodesk.Revit.DB.ModelCurveArray m_curves = new Autodesk.Revit.DB.ModelCurveArray();
+            Autodesk.Revit.DB.ModelCurveArray footprintCurves = new Autodesk.Revit.DB.ModelCurveArray();
 
-            if (Roof == null)
+            if (roof == null)
             {
                 try
                 {
                     // A null argument is passed on to the caller.
-                    Roof = (Autodesk.Revit.DB.FootPrintRoof)doc.Create.NewFootPrintRoof(footprint, level, roofType, out m_curves);
+                    roof = doc.Create.NewFootPrintRoof(footprint, level, roofType, out footprintCurves);
                 }
                 catch (Autodesk.Revit.Exceptions.ArgumentNullException)
                 {
@@ -135,10 +135,10 @@ namespace Roof
             {
                 // Even when a traced roof exists, a new roof is created instead of editing the old
                 // one. The old one is deleted when the new one is bound to the trace below.
-                Roof = (Autodesk.Revit.DB.FootPrintRoof)doc.Create.NewFootPrintRoof(footprint, level, roofType, out m_curves);
+                roof = doc.Create.NewFootPrintRoof(footprint, level, roofType, out footprintCurves);
             }
 
-            InternalSetElement(Roof);
+            InternalSetElement(roof);
 
             TransactionManager.Instance.TransactionTaskDone();
 
@@ -151,50 +151,50 @@ namespace Roof
             var doc = DocumentManager.Instance.CurrentDBDocument;
             TransactionManager.Instance.EnsureInTransaction(doc);
 
-            var Roof = ElementBinder.GetElementFromTrace<Autodesk.Revit.DB.FootPrintRoof>(doc);
+            var roof = ElementBinder.GetElementFromTrace<Autodesk.Revit.DB.FootPrintRoof>(doc);
 
-            Autodesk.Revit.DB.ModelCurveArray m_curves = new Autodesk.Revit.DB.ModelCurveArray();
+            Autodesk.Revit.DB.ModelCurveArray footprintCurves = new Autodesk.Revit.DB.ModelCurveArray();
 
-            if (Roof == null)
+            if (roof == null)
             {
                 try
                 {
-                    Roof = doc.Create.NewFootPrintRoof(footprint, level, roofType, out m_curves);
+                    roof = doc.Create.NewFootPrintRoof(footprint, level, roofType, out footprintCurves);
                 }
                 catch
                 { throw; }
             }
             else
             {
-                Roof = doc.Create.NewFootPrintRoof(footprint, level, roofType, out m_curves);
+                roof = doc.Create.NewFootPrintRoof(footprint, level, roofType, out footprintCurves);
             }
             // Slopes are only applied when the counts match; otherwise the roof keeps the default
             // slopes of its type.
-            if (m_curves != null && m_curves.Size == slopes.Length && Roof != null)
+            if (footprintCurves != null && footprintCurves.Size == slopes.Length && roof != null)
             {
-                for (int i = 0; i < m_curves.Size; i++)
+                for (int i = 0; i < footprintCurves.Size; i++)
                 {
                     // The slopes are taken as degrees, so 30 becomes about 0.5236 rad.
                     double slope = GeometryPrimitiveConverter.ToRadians(slopes[i]);
 
-                    Autodesk.Revit.DB.ModelCurve footprintCurve = m_curves.get_Item(i);
+                    Autodesk.Revit.DB.ModelCurve footprintCurve = footprintCurves.get_Item(i);
 
                     // A slope of zero or less turns off slope definition for that edge, so it
                     // becomes a flat edge instead of an error.
                     if (slope <= 0)
                     {
-                        Roof.set_DefinesSlope(footprintCurve, false);
+                        roof.set_DefinesSlope(footprintCurve, false);
                     }
                     else
                     {
-                        Roof.set_DefinesSlope(footprintCurve, true);
-                        Roof.set_SlopeAngle(footprintCurve, slope);
+                        roof.set_DefinesSlope(footprintCurve, true);
+                        roof.set_SlopeAngle(footprintCurve, slope);
                     }
                 }
             }
 
 
-            InternalSetElement(Roof);
+            InternalSetElement(roof);
 
             TransactionManager.Instance.TransactionTaskDone();
 

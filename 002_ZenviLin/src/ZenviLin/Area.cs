@@ -62,10 +62,10 @@ namespace ZenviLin
         /// <summary>
         /// Revit.Area constructor from existing element
         /// </summary>
-        /// <param name="Area">The existing element</param>
-        internal Area(Autodesk.Revit.DB.Area Area)
+        /// <param name="area">The existing element</param>
+        internal Area(Autodesk.Revit.DB.Area area)
         {
-            SafeInit(() => InitElement(Area));
+            SafeInit(() => InitElement(area));
         }
         #endregion
 
@@ -95,15 +95,15 @@ namespace ZenviLin
             var doc = DocumentManager.Instance.CurrentDBDocument;
             TransactionManager.Instance.EnsureInTransaction(doc);
 
-            var Area = ElementBinder.GetElementFromTrace<Autodesk.Revit.DB.Area>(doc);
+            var area = ElementBinder.GetElementFromTrace<Autodesk.Revit.DB.Area>(doc);
 
-            if (Area == null)
+            if (area == null)
             {
                 try
                 {
                     // Only the X and Y of the point are used; Z is dropped, because placement
                     // happens in the plan of the view. A failure is passed on to the caller.
-                    Area = doc.Create.NewArea(planView, new Autodesk.Revit.DB.UV(point.X, point.Y));
+                    area = doc.Create.NewArea(planView, new Autodesk.Revit.DB.UV(point.X, point.Y));
                 }
                 catch
                 { throw; }
@@ -112,10 +112,10 @@ namespace ZenviLin
             {
                 // A new area is placed even when a traced one exists; the traced one is deleted
                 // when the new one is bound to the trace below.
-                Area = doc.Create.NewArea(planView, new Autodesk.Revit.DB.UV(point.X, point.Y));
+                area = doc.Create.NewArea(planView, new Autodesk.Revit.DB.UV(point.X, point.Y));
             }
 
-            InternalSetElement((Autodesk.Revit.DB.Area)Area);
+            InternalSetElement(area);
 
             TransactionManager.Instance.TransactionTaskDone();
 
