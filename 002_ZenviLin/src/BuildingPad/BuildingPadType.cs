@@ -65,17 +65,17 @@ namespace BuildingPad
                 throw new ArgumentNullException("name");
 
             // The name match is exact and case sensitive, and only the first match is taken.
-            var buildingPadType = ((IEnumerable<Autodesk.Revit.DB.BuildingPadType>)DocumentManager.Instance.ElementsOfType<Autodesk.Revit.DB.BuildingPadType>()).FirstOrDefault<Autodesk.Revit.DB.BuildingPadType>((Func<Autodesk.Revit.DB.BuildingPadType, bool>)(x => x.Name == name));
+            var buildingPadType = DocumentManager.Instance.ElementsOfType<Autodesk.Revit.DB.BuildingPadType>().FirstOrDefault(x => x.Name == name);
 
             // A name that is not found throws instead of returning null, so nodes further down
             // never receive a null type.
             if (buildingPadType == null)
                 throw new Exception("Building Pad Type not found");
 
-            var newBuildingType = new BuildingPadType(buildingPadType);
+            var newBuildingPadType = new BuildingPadType(buildingPadType);
             // Marked as Revit owned, so deleting the wrapper never removes the shared type.
-            newBuildingType.SetFieldValue("IsRevitOwned", true);
-            return newBuildingType;
+            newBuildingPadType.SetFieldValue("IsRevitOwned", true);
+            return newBuildingPadType;
         }
 
 

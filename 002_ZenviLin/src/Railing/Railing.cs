@@ -105,7 +105,7 @@ namespace Railing
         /// <param name="curveLoop">Railing path.</param>
         /// <param name="railingType"></param>
         /// <param name="level"></param>
-        private Railing(CurveLoop curveLoop, global::Autodesk.Revit.DB.Architecture.RailingType railingType, global::Autodesk.Revit.DB.Level level)
+        private Railing(CurveLoop curveLoop, Autodesk.Revit.DB.Architecture.RailingType railingType, Autodesk.Revit.DB.Level level)
         {
             SafeInit(() => InitRailing(curveLoop, railingType, level));
         }
@@ -117,7 +117,7 @@ namespace Railing
             InternalSetRailing(railing);
         }
 
-        private void InitRailing(CurveLoop curveLoop, global::Autodesk.Revit.DB.Architecture.RailingType railingType, global::Autodesk.Revit.DB.Level level)
+        private void InitRailing(CurveLoop curveLoop, Autodesk.Revit.DB.Architecture.RailingType railingType, Autodesk.Revit.DB.Level level)
         {
             // The transaction is shared through TransactionManager, so several nodes in one run
             // can commit together.
@@ -194,7 +194,7 @@ namespace Railing
 
             // The name match is exact and case sensitive, and only the first match is taken. A
             // name that is not in the document throws below.
-            Autodesk.Revit.DB.Architecture.RailingType railingType = ((IEnumerable<Autodesk.Revit.DB.Architecture.RailingType>)DocumentManager.Instance.ElementsOfType<Autodesk.Revit.DB.Architecture.RailingType>()).FirstOrDefault<Autodesk.Revit.DB.Architecture.RailingType>((Func<Autodesk.Revit.DB.Architecture.RailingType, bool>)(x => x.Name == name));
+            Autodesk.Revit.DB.Architecture.RailingType railingType = DocumentManager.Instance.ElementsOfType<Autodesk.Revit.DB.Architecture.RailingType>().FirstOrDefault(x => x.Name == name);
 
             if (railingType == null)
                 throw new Exception("Railing Type not found");
