@@ -54,8 +54,7 @@ namespace ZenviLin
             // First throws when no user workset has this exact, case-sensitive name; with
             // duplicate names the first match wins.
             var workset = worksetCollection.First(i => i.Name == name);
-            var result = workset.Id.IntegerValue;
-            return result;
+            return workset.Id.IntegerValue;
         }
 
         public static string NameFromId(int id)
@@ -64,8 +63,7 @@ namespace ZenviLin
             var worksetTable = doc.GetWorksetTable();
             var workSetId = new WorksetId(id);
             var workset = worksetTable.GetWorkset(workSetId);
-            var result = workset.Name;
-            return result;
+            return workset.Name;
         }
 
         public static Workset ByName(string name)
@@ -73,8 +71,7 @@ namespace ZenviLin
             var doc = DocumentManager.Instance.CurrentDBDocument;
             var worksetCollection = new FilteredWorksetCollector(doc).OfKind(WorksetKind.UserWorkset);
             var workset = worksetCollection.First(i => i.Name == name);
-            var result = new Workset(workset);
-            return result;
+            return new Workset(workset);
         }
 
         public static Revit.Elements.Element AssignToElement(Workset workset, Revit.Elements.Element element)
