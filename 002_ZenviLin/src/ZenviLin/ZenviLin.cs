@@ -78,9 +78,9 @@ namespace ZenviLin
     {
         public static bool IsSlanted(Revit.Elements.Element column)
         {
-            Autodesk.Revit.DB.FamilyInstance isSlanted = column.InternalElement as Autodesk.Revit.DB.FamilyInstance;
+            Autodesk.Revit.DB.FamilyInstance revitColumn = column.InternalElement as Autodesk.Revit.DB.FamilyInstance;
 
-            return isSlanted.IsSlantedColumn;
+            return revitColumn.IsSlantedColumn;
         }
 
         public static CoordinateSystem CoordinateSystem(Revit.Elements.Element structuralColumn)
@@ -159,8 +159,7 @@ namespace ZenviLin
             var doc = DocumentManager.Instance.CurrentDBDocument;
 
             // Panels are looked up lazily, each time the sequence is enumerated.
-            var panels = grid.InternalRevitElement.GetPanelIds().Select(id => doc.GetElement(id).ToDSType(true));
-            return panels;
+            return grid.InternalRevitElement.GetPanelIds().Select(id => doc.GetElement(id).ToDSType(true));
         }
     }
 
@@ -200,8 +199,7 @@ namespace ZenviLin
             var normalCheckpoint = curve.PointAtParameter(0.5).Add(curve.NormalAtParameter(0.5).Scale(offsetDist));
             var ordered = options.OrderBy(c => c.DistanceTo(normalCheckpoint));
 
-            var chosen = ordered.First();
-            return chosen;
+            return ordered.First();
         }
     }
 
@@ -273,11 +271,11 @@ namespace ZenviLin
 
         public static Revit.Elements.Element Unpin(Revit.Elements.Element element)
         {
-            var t = element.InternalElement;
+            var revitElement = element.InternalElement;
 
             var doc = DocumentManager.Instance.CurrentDBDocument;
             TransactionManager.Instance.EnsureInTransaction(doc);
-            t.Pinned = false;
+            revitElement.Pinned = false;
             TransactionManager.Instance.TransactionTaskDone();
 
             return element;
@@ -334,8 +332,8 @@ namespace ZenviLin
 
         public static List<string> GetPropertyNames(Revit.Elements.Element element)
         {
-            var t = element.InternalElement;
-            return t.GetType().GetProperties().Select(p => p.Name).ToList();
+            var revitElement = element.InternalElement;
+            return revitElement.GetType().GetProperties().Select(p => p.Name).ToList();
         }
 
         public static Revit.Elements.Element ById(int id)
@@ -374,9 +372,9 @@ namespace ZenviLin
         /// </summary>
         public static CurveLoop ToCurveLoop(this Autodesk.DesignScript.Geometry.PolyCurve pc)
         {
-            var ca = new CurveLoop();
-            pc.Curves().ForEach(c => ca.Append(c.ToRevitType()));
-            return ca;
+            var curveLoop = new CurveLoop();
+            pc.Curves().ForEach(c => curveLoop.Append(c.ToRevitType()));
+            return curveLoop;
         }
 
         public static List<Autodesk.Revit.DB.Curve> ToCurveList(this Autodesk.DesignScript.Geometry.Curve[] curves)
